@@ -14,7 +14,6 @@ using Belveza.Ftp4Elo.Configuration;
 using Belveza.Ftp4Elo.ClientAPI.UI;
 using Belveza.Forms;
 using System.Net;
-using Belveza.Forms.Attributes;
 
 namespace Belveza.Ftp4Elo.Client.ComServer
 {
