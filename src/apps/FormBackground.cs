@@ -26,6 +26,8 @@ namespace Belveza.Ftp4Elo.Client
 		// override form visibility setting
 		protected override void SetVisibleCore(bool value)
 		{
+			// a handle for the hidden window, so that closing it ends the message loop
+			if (!IsHandleCreated) CreateHandle();
 			base.SetVisibleCore(!m_hide);
 			m_hide = false;
 		}

@@ -10,7 +10,7 @@ namespace Belveza.Ftp4Elo.ClientAPI.UI
 	public class UniversalKeywordingControl : UserControl
 	{
 		BusinessObjectContext m_context;
-		TableLayoutPanel m_table = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, AutoScroll = true };
+		TableLayoutPanel m_table = new TableLayoutPanel { Dock = DockStyle.Top, ColumnCount = 2, AutoSize = true };
 
 		public UniversalKeywordingControl()
 		{
