@@ -419,7 +419,7 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 								FileTransferJob job = new FileTransferJob();
 
 								// Valid input ftp dir alias name
-								FileTransferClient ftpClient = new FileTransferClient(dlgCtx.ServerName, dlgCtx.ImportDirName, dlgCtx.Port, false);
+								FileTransferClient ftpClient = new FileTransferClient(dlgCtx.ServerName, selectedImportDir.AliasName, dlgCtx.Port, false);
 								List<MemoryStream> metaDataStreamList = new List<MemoryStream>();
 
 								if (!string.IsNullOrEmpty(currentServerConfig.HttpServer.UserName))
