@@ -42,7 +42,7 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 			}
 
 			UniversalClassFactory<comType, comInterface> factory = new UniversalClassFactory<comType, comInterface>(id);
-			rc = ComAPI.CoRegisterClassObject(ref id, factory, (uint) ComAPI.CLSCTX.CLSCTX_LOCAL_SERVER, ComAPI.CLASSCLASS_FACTORY_REGISTRATION.REGCLS_MULTIPLEUSE, out _cookie);
+			rc = ComAPI.CoRegisterClassObject(ref id, factory, (uint) ComAPI.CLSCTX.CLSCTX_LOCAL_SERVER, ComAPI.REGCLS.REGCLS_MULTIPLEUSE, out _cookie);
 			if (rc != (uint)ComAPI.HRESULT.S_OK)
 			{
 				throw new ApplicationException("CoRegisterClassObject failed" + rc.ToString("X"));
@@ -118,33 +118,33 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 		/// <summary>
 		/// Perform a scriptable COM server registration
 		/// </summary>
-		/// <param name="useCrrentUser">Register the COM server for the current user rather than for the entire machine</param>
-		public void RegisterServer(bool useCrrentUser)
+		/// <param name="useCurrentUser">Register the COM server for the current user rather than for the entire machine</param>
+		public void RegisterServer(bool useCurrentUser)
 		{
-			RegisterServer(useCrrentUser,null,Guid.Empty);
+			RegisterServer(useCurrentUser,null,Guid.Empty);
 		}
 
 		/// <summary>
 		/// Perform a scriptable COM server registration
 		/// </summary>
-		/// <param name="useCrrentUser">Register the COM server for the current user rather than for the entire machine</param>
+		/// <param name="useCurrentUser">Register the COM server for the current user rather than for the entire machine</param>
 		/// <param name="progId">A program ID to refer to the COM server</param>
 		/// <param name="clsId">Class ID to identify the COM server within windows.</param>
-		public void RegisterServer(bool useCrrentUser, string progId, Guid clsId)
+		public void RegisterServer(bool useCurrentUser, string progId, Guid clsId)
 		{
 			string assemblyLocation = Assembly.GetEntryAssembly().Location;
-			Guid scriptletGuid = Guid.Empty;
+			Guid serverClsId = Guid.Empty;
 			string progID = string.Empty;
 			string desc =  ((DescriptionAttribute)typeof(comType).GetCustomAttributes(typeof(DescriptionAttribute), false)[0]).Value;
 
-			RegistryKey hklm = useCrrentUser ? Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes", true) : Registry.ClassesRoot;
+			RegistryKey classesRoot = useCurrentUser ? Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes", true) : Registry.ClassesRoot;
 
 			foreach (Attribute attr in typeof(Application).GetCustomAttributes(true))
 			{
 				if (attr is GuidAttribute)
 				{
 					// take the class ID of the server type
-					scriptletGuid = new Guid(((GuidAttribute)attr).Value);
+					serverClsId = new Guid(((GuidAttribute)attr).Value);
 				}
 				else if (attr is ProgIdAttribute)
 				{
@@ -160,29 +160,29 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 			}
 			if (clsId != Guid.Empty)
 			{
-				scriptletGuid = clsId;
+				serverClsId = clsId;
 				// pass the class ID to the server on start
 				assemblyLocation += string.Format(" /classid \"{0}\"", clsId.ToString());
 			}
 
-			using (RegistryKey progId_key = hklm.CreateSubKey(progID),
+			using (RegistryKey progId_key = classesRoot.CreateSubKey(progID),
 					 clsid_key = progId_key.CreateSubKey("Clsid"))
 			{
 				progId_key.SetValue("", desc);
-				clsid_key.SetValue("", "{" + scriptletGuid.ToString() + "}");
+				clsid_key.SetValue("", "{" + serverClsId.ToString() + "}");
 			}
 
-			using (RegistryKey clsidKey = hklm.CreateSubKey(@"CLSID\{" + scriptletGuid.ToString() + "}"),
+			using (RegistryKey clsidKey = classesRoot.CreateSubKey(@"CLSID\{" + serverClsId.ToString() + "}"),
 								 localServer32Key = clsidKey.CreateSubKey("LocalServer32"),
 								 progIdKey = clsidKey.CreateSubKey("ProgID"))
 			{
 				clsidKey.SetValue("", desc);
-				clsidKey.SetValue("AppID", "{" + scriptletGuid.ToString() +"}");
+				clsidKey.SetValue("AppID", "{" + serverClsId.ToString() +"}");
 				localServer32Key.SetValue("", assemblyLocation);
 				progIdKey.SetValue("", progID);
 			}
 
-			if (useCrrentUser) hklm.Close();
+			if (useCurrentUser) classesRoot.Close();
 
 		}
 
@@ -211,9 +211,9 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 		/// <param name="clsId">The class ID of the COM server to unregister</param>
 		public void UnregisterServer(bool useCurrentUser, string progId, Guid clsId)
 		{
-			RegistryKey hklm = useCurrentUser ? Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes", true) : Registry.ClassesRoot;
+			RegistryKey classesRoot = useCurrentUser ? Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Classes", true) : Registry.ClassesRoot;
 			
-			Guid scriptletGuid = Guid.Empty;
+			Guid serverClsId = Guid.Empty;
 			string progID = string.Empty;
 
 			foreach (Attribute attr in typeof(Application).GetCustomAttributes(true))
@@ -221,7 +221,7 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 				if (attr is GuidAttribute)
 				{
 					// take the class ID of the server type
-					scriptletGuid = new Guid(((GuidAttribute)attr).Value);
+					serverClsId = new Guid(((GuidAttribute)attr).Value);
 				}
 				else if (attr is ProgIdAttribute)
 				{
@@ -237,28 +237,28 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 			}
 			if (clsId != Guid.Empty)
 			{
-				scriptletGuid = clsId;
+				serverClsId = clsId;
 			}
 
-			if (!scriptletGuid.Equals(Guid.Empty))
+			if (!serverClsId.Equals(Guid.Empty))
 			{
 				try
 				{ 
-					hklm.DeleteSubKeyTree(@"CLSID\{" + scriptletGuid.ToString() + "}");
+					classesRoot.DeleteSubKeyTree(@"CLSID\{" + serverClsId.ToString() + "}");
 				}
-				catch (Exception ex) { }
+				catch (Exception) { }
 			}
 
 			if (!string.IsNullOrEmpty(progID))
 			{
 				try
 				{
-					hklm.DeleteSubKeyTree(progID);
+					classesRoot.DeleteSubKeyTree(progID);
 				}
-				catch (Exception ex) { }
+				catch (Exception) { }
 			}
 
-			if (useCurrentUser) hklm.Close();
+			if (useCurrentUser) classesRoot.Close();
 		}
 	}
 }

@@ -1,11 +1,8 @@
 using DevExpress.XtraEditors;
-using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using Belveza.ECM.Formats.Xml;
@@ -135,7 +132,7 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 					m_ownIcon = (System.Drawing.Icon)(resources.GetObject("notifyIcon1.Icon"));
 				}
 			}
-			catch (Exception ex) { }
+			catch (Exception) { }
 		}
 
 		/// <summary>

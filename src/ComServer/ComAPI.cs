@@ -13,7 +13,7 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 			CLSCTX_LOCAL_SERVER = 0x4
 		}
 
-		public enum CLASSCLASS_FACTORY_REGISTRATION : uint
+		public enum REGCLS : uint
 		{
 			REGCLS_MULTIPLEUSE = 1
 		}
@@ -29,6 +29,6 @@ namespace Belveza.Ftp4Elo.Client.ComServer
 
 		[DllImport("ole32.dll")]
 		public static extern UInt32 CoRegisterClassObject(ref Guid rclsid, [MarshalAs(UnmanagedType.IUnknown)] object pUnk,
-			uint dwClsContext, CLASSCLASS_FACTORY_REGISTRATION flags, out int lpdwRegister);
+			uint dwClsContext, REGCLS flags, out int lpdwRegister);
 	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace Belveza.Ftp4Elo.Client.ComServer
 {
